@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+
+using Sage.Data.AOF;
+
+namespace Sage.Business.Transportation
+{
+    public sealed class Synchronizer
+    {
+        public void Initialize(string mapname)
+        {
+            if (mapname == null)
+            {
+                throw new ArgumentNullException("mapname");
+            }
+            // The map must be loaded before Setup and Execute, because both read Map.
+            this._engine.Initialize(SchemaMapManager.Read(mapname));
+        }
+
+        public void Setup()
+        {
+            // Transformers and connections are created once. Calling Setup a second time adds
+            // duplicate connection ids, which makes Dictionary.Add throw.
+            this.CheckTransformers();
+            this.CheckDataAccess();
+        }//This is an external call so that the exceptions can be handled and logged externally.
+
+        public void Execute(string syncquery, Dictionary<string, string> primaryKeys, InstructionType type)
+        {
+            // Only the first target whose query text matches exactly is synchronized. If no target
+            // matches, nothing happens and no error is raised.
+            foreach (Target target in this.Map.TargetCollection)
+            {
+                if (target.SynchronizationQuery == syncquery)
+                {
+                    this._engine.SyncTables(target, primaryKeys, type);
+                    break;
+                }
+            }
+        }
+
+        private SynchronizationEngine _engine = new SynchronizationEngine();
+
+        public Targets Map
+        {
+            get
+            {
+                return this._engine.Map;
+            }
+        }
+
+        private void CheckTransformers()
+        {
+            foreach (Target target in this.Map.TargetCollection)
+            {
+                foreach (TargetField targetField in target.FieldCollection)
+                {
+                    this.CheckTransformer(targetField.Transformer);
+
+                    foreach (SourceField sourceField in targetField.SourceCollection)
+                    {
+                        this.CheckTransformer(sourceField.Transformer);
+                    }
+                }
+            }
+        }
+
+        private void CheckTransformer(string transformer)
+        {
+            // A null or empty transformer name means the field is copied without conversion.
+            if (!string.IsNullOrEmpty(transformer))
+            {
+                if (!this._engine.Transformers.ContainsKey(transformer))
+                {
+                    this.LoadAssembly(transformer);
+                    Type transformerType = Type.GetType(transformer, false);
+                    this._engine.Transformers.Add(transformer, Activator.CreateInstance(transformerType) as ITransformer);
+                }
+            }
+        }
+
+        private void CheckDataAccess()
+        {
+            foreach (Database database in this.Map.DatabaseCollection)
+            {
+                IConnectionInfo connection = null;
+                // A database with an empty Id is registered with a null connection.
+                if (database.Id.Length > 0)
+                {
+                    this.LoadAssembly(database.DatabaseType);
+                    Type databaseType = Type.GetType(database.DatabaseType, false);
+                    connection = Activator.CreateInstance(databaseType, new object[] { database.DatabaseName }) as IConnectionInfo;
+                }
+                this._engine.Connections.Add(database.Id, connection);
+            }
+        }
+
+        private void LoadAssembly(string typeName)
+        {
+            string path = this.GetType().Assembly.CodeBase;
+            // Removes the file name and its preceding slash from the CodeBase URI, leaving the
+            // directory that holds this assembly.
+            path = path.Remove(path.Length - (this.GetType().Assembly.ManifestModule.Name.Length + 1));
+            path = path.Remove(0, "file:///".Length);
+            path = path.Replace("/", "\\").Trim();
+            // The type name must be assembly-qualified. The second comma-separated part names a
+            // DLL in that same directory, as in "Ns.Type, MyLib" loading MyLib.dll. A name without
+            // a comma throws here.
+            System.Reflection.Assembly.LoadFile(string.Format(System.Globalization.CultureInfo.CurrentCulture, @"{1}\{0}.dll", new object[] { typeName.Split(',')[1].Trim(), path }));
+        }
+    }
+}

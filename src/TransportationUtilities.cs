@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Principal;
+
+namespace Sage.Business.Transportation
+{
+    internal static  class TransportationUtilities
+    {
+        /// <summary>
+        /// Loads the type's DLL from the folder of baseType's assembly and creates an instance with
+        /// the parameterless constructor. typeName must be assembly-qualified, in the form "Type,
+        /// Assembly".
+        /// </summary>
+        public static object GetInstance(string typeName, Type baseType)
+        {
+            LoadAssembly(typeName, baseType);
+            Type _type = Type.GetType(typeName, false);
+
+            return Activator.CreateInstance(_type);
+
+        }
+
+        public static void LoadAssembly(string typeName, Type baseType)
+        {
+            string path = baseType.Assembly.CodeBase;
+            path = path.Remove(path.Length - (baseType.Assembly.ManifestModule.Name.Length + 1));
+            path = path.Remove(0, "file:///".Length);
+            path = path.Replace("/", "\\").Trim();
+            System.Reflection.Assembly.LoadFile(string.Format(System.Globalization.CultureInfo.CurrentCulture, @"{1}\{0}.dll", new object[] { typeName.Split(',')[1].Trim(), path }));
+        }
+        
+    }
+}
