@@ -75,7 +75,7 @@ namespace Sage.Business.Transportation {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed to migrate data {0} because {1}.
+        ///   Looks up a localized string similar to Failed to migrate data because {0}.
         /// </summary>
         internal static string FailedMigrationBecause {
             get {
@@ -147,7 +147,7 @@ namespace Sage.Business.Transportation {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Select * from {0} WHERE {1} &apos;{2}&apos;.
+        ///   Looks up a localized string similar to Select * from {0}.
         /// </summary>
         internal static string SelectStarFromTable {
             get {

@@ -48,7 +48,7 @@ namespace Sage.Business.Transportation.NUnit
         /// Each test runs a full migration from a map file on local disk, so the result depends on
         /// those files and databases existing.
         /// </summary>
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestB()
         {
             Migrator migrator = new Migrator();
@@ -57,7 +57,7 @@ namespace Sage.Business.Transportation.NUnit
             migrator.Execute(this);
         }
 
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestC()
         {
             Migrator migrator = new Migrator();
@@ -67,7 +67,7 @@ namespace Sage.Business.Transportation.NUnit
 
         }
 
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestToJc()
         {
             Migrator migrator = new Migrator();
@@ -77,7 +77,7 @@ namespace Sage.Business.Transportation.NUnit
 
         }
 
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestToSql()
         {
             Migrator migrator = new Migrator();
@@ -87,7 +87,7 @@ namespace Sage.Business.Transportation.NUnit
 
         }
 
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestToJcSql()
         {
             Migrator migrator = new Migrator();
@@ -97,7 +97,7 @@ namespace Sage.Business.Transportation.NUnit
 
         }
 
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestMapping()
         {
             Migrator migrator = new Migrator();
@@ -107,7 +107,7 @@ namespace Sage.Business.Transportation.NUnit
 
         }
 
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestCombining()
         {
             Migrator migrator = new Migrator();
@@ -117,7 +117,7 @@ namespace Sage.Business.Transportation.NUnit
 
         }
 
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestConflictsToJc()
         {
             Migrator migrator = new Migrator();
@@ -127,7 +127,7 @@ namespace Sage.Business.Transportation.NUnit
 
         }
 
-        [Test]
+        [Test, Explicit("Opens a map file on a drive of the author's machine")]
         public void TestConflicts()
         {
             Migrator migrator = new Migrator();
