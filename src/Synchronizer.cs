@@ -97,16 +97,10 @@ namespace Sage.Business.Transportation
 
         private void LoadAssembly(string typeName)
         {
-            string path = this.GetType().Assembly.CodeBase;
-            // Removes the file name and its preceding slash from the CodeBase URI, leaving the
-            // directory that holds this assembly.
-            path = path.Remove(path.Length - (this.GetType().Assembly.ManifestModule.Name.Length + 1));
-            path = path.Remove(0, "file:///".Length);
-            path = path.Replace("/", "\\").Trim();
             // The type name must be assembly-qualified. The second comma-separated part names a
-            // DLL in that same directory, as in "Ns.Type, MyLib" loading MyLib.dll. A name without
+            // DLL in the folder of this assembly, as in "Ns.Type, MyLib" loading MyLib.dll. A name without
             // a comma throws here.
-            System.Reflection.Assembly.LoadFile(string.Format(System.Globalization.CultureInfo.CurrentCulture, @"{1}\{0}.dll", new object[] { typeName.Split(',')[1].Trim(), path }));
+            TransportationUtilities.LoadAssembly(typeName, this.GetType());
         }
     }
 }

@@ -22,11 +22,8 @@ namespace Sage.Business.Transportation
 
         public static void LoadAssembly(string typeName, Type baseType)
         {
-            string path = baseType.Assembly.CodeBase;
-            path = path.Remove(path.Length - (baseType.Assembly.ManifestModule.Name.Length + 1));
-            path = path.Remove(0, "file:///".Length);
-            path = path.Replace("/", "\\").Trim();
-            System.Reflection.Assembly.LoadFile(string.Format(System.Globalization.CultureInfo.CurrentCulture, @"{1}\{0}.dll", new object[] { typeName.Split(',')[1].Trim(), path }));
+            string path = System.IO.Path.GetDirectoryName(new Uri(baseType.Assembly.CodeBase).LocalPath);
+            System.Reflection.Assembly.LoadFile(System.IO.Path.Combine(path, typeName.Split(',')[1].Trim() + ".dll"));
         }
         
     }
