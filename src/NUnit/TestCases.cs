@@ -175,6 +175,45 @@ namespace Sage.Business.Transportation.NUnit
             Assert.IsFalse(migrator.Setup(this));
         }
 
+        private Synchronizer Synchronizer()
+        {
+            Synchronizer synchronizer = new Synchronizer();
+            synchronizer.Initialize(Map("", Fields));
+            synchronizer.Setup();
+            return synchronizer;
+        }
+
+        [Test]
+        public void SynchronizesInsertUpdateAndDelete()
+        {
+            Synchronizer synchronizer = Synchronizer();
+            Dictionary<string, string> key = new Dictionary<string, string>();
+            key.Add("CUSTNO", "O'Neil");
+
+            Execute("src", "INSERT INTO CUSTOMER VALUES ('O''Neil', 'Pat', 'Neil', 'cork')");
+            synchronizer.Execute(SyncQuery, key, InstructionType.Insert);
+            Assert.AreEqual("O'Neil|Pat Neil|CORK|", Rows("dst", "CONTACT"));
+
+            Execute("src", "UPDATE CUSTOMER SET CITY='derry' WHERE CUSTNO='O''Neil'");
+            synchronizer.Execute(SyncQuery, key, InstructionType.Update);
+            Assert.AreEqual("O'Neil|Pat Neil|DERRY|", Rows("dst", "CONTACT"));
+
+            Execute("src", "DELETE FROM CUSTOMER WHERE CUSTNO='O''Neil'");
+            synchronizer.Execute(SyncQuery, key, InstructionType.Delete);
+            Assert.AreEqual("", Rows("dst", "CONTACT"));
+        }
+
+        [Test]
+        public void SynchronizeRefusesMoreThanOneSourceRow()
+        {
+            Execute("src", "INSERT INTO CUSTOMER VALUES ('1', 'Ann', 'Other', 'york')");
+            Dictionary<string, string> key = new Dictionary<string, string>();
+            key.Add("CUSTNO", "1");
+
+            Assert.Throws<DataException>(() => Synchronizer().Execute(SyncQuery, key, InstructionType.Insert));
+            Assert.AreEqual("", Rows("dst", "CONTACT"));
+        }
+
         [Test]
         public void RejectsNullArguments()
         {
