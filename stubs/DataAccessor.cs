@@ -47,11 +47,8 @@ namespace Sage.Data.AOF
             DbConnection connection = this._provider.CreateConnection();
             connection.Open();
             DbTransaction transaction = isolationLevel == -1 ? connection.BeginTransaction() : connection.BeginTransaction((IsolationLevel)isolationLevel);
-            lock (_openTransactions)
-            {
-                this._transaction = ++_lastTransaction;
-                _openTransactions.Add(this._transaction, transaction);
-            }
+            this._transaction = ++_lastTransaction;
+            _openTransactions.Add(this._transaction, transaction);
             return this._transaction;
         }
 
@@ -89,15 +86,12 @@ namespace Sage.Data.AOF
         {
             get
             {
-                lock (_openTransactions)
-                {
-                    if (this._transaction == 0)
-                        return null;
-                    DbTransaction transaction;
-                    if (!_openTransactions.TryGetValue(this._transaction, out transaction))
-                        throw new InvalidOperationException("The transaction has ended.");
-                    return transaction;
-                }
+                if (this._transaction == 0)
+                    return null;
+                DbTransaction transaction;
+                if (!_openTransactions.TryGetValue(this._transaction, out transaction))
+                    throw new InvalidOperationException("The transaction has ended.");
+                return transaction;
             }
         }
 
@@ -106,8 +100,7 @@ namespace Sage.Data.AOF
             DbTransaction transaction = this.Transaction;
             if (transaction == null)
                 throw new InvalidOperationException("The accessor has no transaction.");
-            lock (_openTransactions)
-                _openTransactions.Remove(this._transaction);
+            _openTransactions.Remove(this._transaction);
             DbConnection connection = transaction.Connection;
             try
             {
