@@ -33,7 +33,7 @@ namespace Sage.Business.Transportation
         private Collection<Target> _targets;
         /// <summary>
         /// Source tables keyed by connection id followed by query text, so targets that share a
-        /// source query read it only once per engine.
+        /// source query read it only once per Execute.
         /// </summary>
         private Dictionary<string, DataTable> _sourceCache;
         // The targetCache is a collection of targettables that we are inserting into - have to remember them until the end
@@ -130,9 +130,13 @@ namespace Sage.Business.Transportation
             this._progress = progress;
             this._statistics = statistics;
             this._progress.Max = 100;
-            // Cleared so a second Execute starts fresh transactions instead of reusing handles
-            // that were already committed or rolled back.
+            // Cleared so a second Execute starts fresh transactions, reads its tables anew and
+            // counts its own changes, instead of reusing handles that were already committed or
+            // rolled back and tables from the run before.
             _transactions.Clear();
+            _sourceCache.Clear();
+            _targetCache.Clear();
+            _targetTableChangeCount.Clear();
             
             try
             {

@@ -21,8 +21,8 @@ namespace Sage.Business.Transportation
         }
 
         /// <summary>
-        /// One engine per Migrator, so transformers, connections and targets collect across
-        /// repeated Setup and Execute calls.
+        /// One engine per Migrator, so transformers and connections are kept across repeated
+        /// Setup and Execute calls.
         /// </summary>
         private MigrationExecutionEngine _executionEngine = new MigrationExecutionEngine();
 
@@ -242,8 +242,9 @@ namespace Sage.Business.Transportation
         /// </summary>
         private void GenerateExecutionPlan(IProgress progress)
         {
-            // Targets are added in map order; calling Execute again adds them a second time.
+            // Targets are added in map order, in place of those of an earlier Execute.
             progress.Current = 0;
+            _executionEngine.Targets.Clear();
             foreach (Target target in Map.TargetCollection)
             {
                 _executionEngine.Targets.Add(target);

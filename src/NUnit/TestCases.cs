@@ -136,6 +136,19 @@ namespace Sage.Business.Transportation.NUnit
         }
 
         [Test]
+        public void ExecutesTheSameMigratorAgain()
+        {
+            Migrator migrator = new Migrator();
+            migrator.Initialize(Map("<ConflictQuery>SELECT * FROM CONTACT WHERE CUSTNO='@CUSTNO'</ConflictQuery><ConflictResolutionChoice>Update</ConflictResolutionChoice>", Fields));
+            Assert.IsTrue(migrator.Setup(this));
+            migrator.Execute(this);
+
+            Execute("src", "UPDATE CUSTOMER SET CITY='leeds' WHERE CUSTNO='2'");
+            migrator.Execute(this);
+            Assert.AreEqual("1|Ann Lee|YORK|;2|Bob Ray|LEEDS|;3|Harbor Lighting Co|HULL|", Rows("dst", "CONTACT"));
+        }
+
+        [Test]
         public void SkipsRowsAndFields()
         {
             // No run-time parameters, so REGION fails at column level on every row.
