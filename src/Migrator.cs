@@ -121,12 +121,12 @@ namespace Sage.Business.Transportation
 
         #region private methods
         /// <summary>
-        /// Returns false for a map with no target fields, because the flag starts false and is only
-        /// set inside the loop.
+        /// Returns false at the first transformer that fails to load, and true otherwise, also for
+        /// a map with no target fields.
         /// </summary>
         private bool CheckTransformers()
         {
-            bool checkedEverything = false;
+            bool checkedEverything = true;
             foreach (Target target in this.Map.TargetCollection)
             {
                 foreach (TargetField targetField in target.FieldCollection)
@@ -196,7 +196,9 @@ namespace Sage.Business.Transportation
                         // preload assemblies (if required)
                         TransportationUtilities.LoadAssembly(database.DatabaseType, this.GetType());
                         Type databaseType = Type.GetType(database.DatabaseType);
-                        info = Activator.CreateInstance(databaseType, database.DatabaseName) as IConnectionInfo;
+                        // A type that is not an IConnectionInfo fails the cast and is reported
+                        // as a failed connection.
+                        info = (IConnectionInfo)Activator.CreateInstance(databaseType, database.DatabaseName);
                         AddWriteCapability(info); 
                     }
                     catch (Exception accessException)
@@ -210,9 +212,8 @@ namespace Sage.Business.Transportation
                         // never added.
                         break;
                     }
-                // Duplicate database ids throw here, and that exception is not caught inside this
-                // method.
-                _executionEngine.Connections.Add(database.Id, info);
+                // A second Setup, or a later database with the same id, replaces the connection.
+                _executionEngine.Connections[database.Id] = info;
             }
             return checkedToContinue;
         }

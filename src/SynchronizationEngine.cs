@@ -71,8 +71,10 @@ namespace Sage.Business.Transportation
                 string token = string.Format(System.Globalization.CultureInfo.CurrentCulture, "@{0}", key);
                 // Each "@key" token in the sync query is replaced by the raw key value with single
                 // quotes doubled, so the query text is expected to wrap the token in quotes
-                // itself. For example, a key value of O'Neil becomes O''Neil.
-                syncquery = syncquery.Replace(token, EscapeLiteral(keys[key]));
+                // itself. For example, a key value of O'Neil becomes O''Neil. A token followed by
+                // more of a name, such as @CUST in @CUSTNO, is left for its own key.
+                string value = EscapeLiteral(keys[key]);
+                syncquery = System.Text.RegularExpressions.Regex.Replace(syncquery, System.Text.RegularExpressions.Regex.Escape(token) + @"(?!\w)", delegate { return value; });
             }
 
             string targetQuery = "";

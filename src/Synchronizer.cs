@@ -19,8 +19,7 @@ namespace Sage.Business.Transportation
 
         public void Setup()
         {
-            // Transformers and connections are created once. Calling Setup a second time adds
-            // duplicate connection ids, which makes Dictionary.Add throw.
+            // Transformers are created once; calling Setup a second time replaces the connections.
             this.CheckTransformers();
             this.CheckDataAccess();
         }//This is an external call so that the exceptions can be handled and logged externally.
@@ -89,9 +88,9 @@ namespace Sage.Business.Transportation
                 {
                     this.LoadAssembly(database.DatabaseType);
                     Type databaseType = Type.GetType(database.DatabaseType, false);
-                    connection = Activator.CreateInstance(databaseType, new object[] { database.DatabaseName }) as IConnectionInfo;
+                    connection = (IConnectionInfo)Activator.CreateInstance(databaseType, new object[] { database.DatabaseName });
                 }
-                this._engine.Connections.Add(database.Id, connection);
+                this._engine.Connections[database.Id] = connection;
             }
         }
 
