@@ -663,11 +663,11 @@ namespace Sage.Business.Transportation
             //    <row value1="a" value2="2" value3="2008" value4="0" />  
             //</root>
 
-            List<string> arriutes = new List<string>();
+            List<string> attributes = new List<string>();
             foreach (DataColumn column in row.Table.Columns)
-                arriutes.Add(string.Format(@"{0}='{1}'", column.ColumnName, row[column].ToString()));
+                attributes.Add(string.Format(@"{0}='{1}'", column.ColumnName, row[column].ToString()));
 
-            return string.Format(CultureInfo.CurrentCulture, Strings.DataRowNode, string.Join(" ", arriutes.ToArray()));
+            return string.Format(CultureInfo.CurrentCulture, Strings.DataRowNode, string.Join(" ", attributes.ToArray()));
         }
 
         #region statistics

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Security.Principal;
 
 namespace Sage.Business.Transportation
 {
@@ -14,9 +12,9 @@ namespace Sage.Business.Transportation
         public static object GetInstance(string typeName, Type baseType)
         {
             LoadAssembly(typeName, baseType);
-            Type _type = Type.GetType(typeName, false);
+            Type instanceType = Type.GetType(typeName, false);
 
-            return Activator.CreateInstance(_type);
+            return Activator.CreateInstance(instanceType);
 
         }
 
