@@ -264,12 +264,10 @@ namespace Sage.Business.Transportation
             // "SELECT..." produce the same key.
             string resolvedQuery = string.Format(CultureInfo.CurrentCulture, @"{0}{1}", databaseid, query);
 
-            DataTable query_result = null;
             if (!SourceCache.ContainsKey(resolvedQuery))
             {
                 DataAccessor accessor = GetAccessor(databaseid);
-                query_result = accessor.GetDataTable(query);
-                SourceCache.Add(resolvedQuery, query_result);
+                SourceCache.Add(resolvedQuery, accessor.GetDataTable(query));
             }
             return SourceCache[resolvedQuery];
         }

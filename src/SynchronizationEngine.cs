@@ -233,8 +233,7 @@ namespace Sage.Business.Transportation
         {
             // _currentTarget must be set before this runs, which SyncTables does on its first
             // line.
-            string result = match.Value.Replace(match.Groups["tables"].Value, this._currentTarget.Table);
-            return result;
+            return match.Value.Replace(match.Groups["tables"].Value, this._currentTarget.Table);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Sage.Business.Transportation
                 {
                     this.LoadAssembly(database.DatabaseType);
                     Type databaseType = Type.GetType(database.DatabaseType, false);
-                    connection = (IConnectionInfo)Activator.CreateInstance(databaseType, new object[] { database.DatabaseName });
+                    connection = (IConnectionInfo)Activator.CreateInstance(databaseType, database.DatabaseName);
                 }
                 this._engine.Connections[database.Id] = connection;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using NUnit.Framework;
-using System.Data.SqlClient;
 using System.Data;
 using Sage.Data.AOF;
 
