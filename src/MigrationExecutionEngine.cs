@@ -75,7 +75,7 @@ namespace Sage.Business.Transportation
             this._transactions = new Dictionary<string, int>();
         }
 
-        #region Sage.Business.Transportation.ITransformInformation implemenation
+        #region Sage.Business.Transportation.ITransformInformation implementation
 
         public  Dictionary<string, ITransformer> Transformers
         {

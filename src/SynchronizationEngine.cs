@@ -207,9 +207,8 @@ namespace Sage.Business.Transportation
         private DataTable GetTargetTable(Target target, string syncquery, out string targetQuery)
         {
             // Finds the table list after FROM, either at the end of the query or just before
-            // WHERE. The case-insensitive flag comes first in the pattern, so it applies only to
-            // the first alternative. A lowercase "from ... where" query therefore matches only
-            // when FROM ends the query.
+            // WHERE. The case-insensitive flag at the start of the pattern applies to both
+            // alternatives, so a lowercase "from ... where" query matches as well.
             System.Text.RegularExpressions.Regex tablePattern = new System.Text.RegularExpressions.Regex(@"(?i)[ ]+FROM[ ]+(?'tables'[a-zA-Z0-9_/'\| ,]*)\Z|[ ]+FROM[ ]+(?'tables'[a-zA-Z0-9_/'\| ,]*) WHERE");
             System.Text.RegularExpressions.MatchEvaluator evaluator = new System.Text.RegularExpressions.MatchEvaluator(this.TableReplacer);
 
